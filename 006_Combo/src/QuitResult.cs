@@ -1,0 +1,12 @@
+using System;
+
+namespace Combo
+{
+    /// <summary>
+    /// Empty; Quit never completes on Windows.
+    /// </summary>
+    [Serializable]
+    public class QuitResult : Serializable
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace Combo
+{
+    /// <summary>
+    /// Ad display options; ignored on Windows.
+    /// </summary>
+    public class ShowAdOptions : Serializable
+    {
+        public string placementId;
+        public string scenarioId;
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Combo
+{
+    [Serializable]
+    public class ShowAdResult : Serializable
+    {
+        public ShowAdStatus status;
+        public string token;
+    }
+}

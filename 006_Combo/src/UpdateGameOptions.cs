@@ -1,0 +1,9 @@
+namespace Combo
+{
+    /// <summary>
+    /// Empty; UpdateGame always sends one.
+    /// </summary>
+    public class UpdateGameOptions : Serializable
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Combo
+{
+    [Serializable]
+    public class UpdateGameResult : Serializable
+    {
+    }
+}
