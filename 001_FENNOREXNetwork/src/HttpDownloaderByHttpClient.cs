@@ -406,7 +406,7 @@ namespace FENNOREX.Network
 		/// </summary>
 		private void CheckAndWaitNetworkCondition()
 		{
-			while (downloadPolicy == DownloadPolicy.WifiOnly && NetworkHelper.IsCellularNetwork())
+			while (downloadPolicy == DownloadPolicy.AllowOnlyWifi && NetworkHelper.IsCellularNetwork())
 			{
 				if (m_cancelSource.IsCancellationRequested)
 				{

@@ -192,11 +192,12 @@ namespace FENNOREX.Network
 
         /// <summary>
         /// Refreshing from the request before reading the status lets callers that poll status also
-        /// apply request errors.
+        /// apply request errors and restart a task requeued as Pending by a failed MD5 check.
         /// </summary>
         private DownloadStatus GetTaskStatus(DownloadHandler downloadHandler)
         {
             downloadHandler.CheckStatus();
+            NotifyNextTaskWorking();
             return downloadHandler.status;
         }
 
@@ -478,6 +479,7 @@ namespace FENNOREX.Network
                 }
                 else
                 {
+                    File.Move(m_tmpFilePath, localPath);
                     status = DownloadStatus.Success;
                 }
             }
