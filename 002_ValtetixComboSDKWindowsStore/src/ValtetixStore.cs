@@ -77,7 +77,7 @@ namespace Valtetix.ComboSDK.Windows.Store
 
         public bool IsFeatureAvailable(Feature feature)
         {
-            return feature == Feature.Purchase;
+            return feature == Feature.PURCHASE;
         }
     }
 }

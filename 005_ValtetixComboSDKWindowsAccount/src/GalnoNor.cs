@@ -3,15 +3,10 @@ using Newtonsoft.Json;
 using Valtetix.ComboSDK.Windows.Account.Model;
 using Valtetix.ComboSDK.Windows.Account.Model.Net;
 using Valtetix.ComboSDK.Windows.Account.Model.VO;
-using Valtetix.ComboSDK.Windows.Account.Net.Request;
-using Valtetix.ComboSDK.Windows.Account.Net.Response;
 using Valtetix.ComboSDK.Windows.Account.Net.v1;
 using Valtetix.ComboSDK.Windows.Account.View;
-using Valtetix.ComboSDK.Windows.Net.v3.Events;
 using UnityEngine;
 using UnityEngine.Scripting;
-using _Combo = Valtetix.ComboSDK.Windows;
-using _Core = Valtetix.ComboSDK.Windows.Core;
 
 
 namespace Valtetix.ComboSDK.Windows.Account
@@ -121,11 +116,11 @@ namespace Valtetix.ComboSDK.Windows.Account
         {
             switch (feature)
             {
-                case _Combo.Feature.GalnoNorSandbox:
+                case _Combo.Feature.GALNONOR:
                     {
                         return !_Core.Singleton<_Combo.GlobalParameters>.Instance.GalnoNorDisableSdkApi;
                     }
-                case _Combo.Feature.GalnoNorSupportCenter:
+                case _Combo.Feature.CONTACT_SUPPORT:
                     {
                         // An empty support URL means the support center is off; a null URL still
                         // counts as available, because it is compared only to "".

@@ -1,12 +1,7 @@
 using System.Collections.Generic;
-using Valtetix.ComboSDK.Windows.Account.Model;
-using Valtetix.ComboSDK.Windows.Account.Net.Request;
-using Valtetix.ComboSDK.Windows.Account.Net.Response;
+using Valtetix.ComboSDK.Windows.Account.Model.Net;
 using Valtetix.ComboSDK.Windows.Account.Net.v1;
-using Valtetix.ComboSDK.Windows.Core;
-using Valtetix.ComboSDK.Windows.Net.v3.Events;
-using _Combo = Valtetix.ComboSDK.Windows;
-using _Core = Valtetix.ComboSDK.Windows.Core;
+using _Core;
 
 namespace Valtetix.ComboSDK.Windows.Account
 {
@@ -141,9 +136,8 @@ namespace Valtetix.ComboSDK.Windows.Account
                 { WebViewLandingPage.DeleteAccount, "delete_account" }
             };
 
-            // Any page other than None that is missing from the map adds an empty landing_page
-            // value.
-            if (page != WebViewLandingPage.None)
+            // ManageAccount opens the site with no landing page; the others add theirs.
+            if (page != WebViewLandingPage.ManageAccount)
             {
                 dcit.TryGetValue(page, out string landingPageValue);
                 url += "&landing_page=" + landingPageValue;

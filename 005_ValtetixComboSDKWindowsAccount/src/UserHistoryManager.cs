@@ -1,15 +1,9 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using Valtetix.ComboSDK.Windows.Account.Model;
+using Valtetix.ComboSDK.Windows.Account.Model.Net;
 using Valtetix.ComboSDK.Windows.Account.Model.VO;
-using Valtetix.ComboSDK.Windows.Account.Net.Request;
-using Valtetix.ComboSDK.Windows.Account.Net.Response;
 using Valtetix.ComboSDK.Windows.Account.Net.v1;
-using Valtetix.ComboSDK.Windows.Core;
-using Valtetix.ComboSDK.Windows.Net.v3.Events;
-using _Combo = Valtetix.ComboSDK.Windows;
-using _Core = Valtetix.ComboSDK.Windows.Core;
-using MessageMap = Valtetix.ComboSDK.Windows.MessageMap;
+using _Core;
 
 namespace Valtetix.ComboSDK.Windows.Account
 {

@@ -47,13 +47,11 @@ namespace UnityEngine
                     var copy = c.gameObject.CloneTree(null);
                     return copy.GetComponent(c.GetType());
                 default:
-                    var clone = (Object)original.MemberwiseCloneObject();
+                    var clone = (Object)original.MemberwiseClone();
                     clone.name = original.name + "(Clone)";
                     return clone;
             }
         }
-
-        internal object MemberwiseCloneObject() => MemberwiseClone();
 
         public static void Destroy(Object obj)
         {

@@ -154,9 +154,9 @@ namespace Valtetix.ComboSDK.Windows.Lenovo
                     else
                     {
                         var e = new _Combo.LoginError(
-                        type: "lenovo_pc",
-                        errorType: _Combo.LoginErrorType.BUILTIN,
-                        reason: lenovoLoginResult.reason
+                        moduleName: "lenovo_pc",
+                        errorType: _Combo.LoginErrorType.UNKNOWN_ERROR,
+                        thirdPartyMessage: lenovoLoginResult.reason
                     );
                         _Core.Event<_Combo.Events.LoginFailedEvent>.Invoke(new _Combo.Events.LoginFailedEvent
                         {
@@ -193,8 +193,8 @@ namespace Valtetix.ComboSDK.Windows.Lenovo
                     {
                         var e = new _Combo.StoreError(
                         order: orderInfo,
-                        type: "lenovo_pc",
-                        reason: ""
+                        moduleName: "lenovo_pc",
+                        thirdPartyMessage: ""
                     );
                         _Core.Event<_Combo.Events.PurchaseFailedEvent>.Invoke(new _Combo.Events.PurchaseFailedEvent
                         {
@@ -224,11 +224,11 @@ namespace Valtetix.ComboSDK.Windows.Lenovo
             {
                 case (int)LenovoLoginResultCode.RESULT_CODE10_LOGIN_BREAK:
                     var exc = new _Combo.LoginError(
-                        type: "lenovo_pc",
-                        errorType: _Combo.LoginErrorType.BUILTIN,
-                        builtInCode: (int)LenovoLoginResultCode.RESULT_CODE10_LOGIN_BREAK,
-                        reason: "",
-                        innerException: null
+                        moduleName: "lenovo_pc",
+                        errorType: _Combo.LoginErrorType.UNKNOWN_ERROR,
+                        thirdPartyCode: (int)LenovoLoginResultCode.RESULT_CODE10_LOGIN_BREAK,
+                        thirdPartyMessage: "",
+                        cause: null
                     );
                     var args = new Dictionary<string, object>() {
                 { "0", (int)LenovoLoginResultCode.RESULT_CODE10_LOGIN_BREAK }
@@ -241,11 +241,11 @@ namespace Valtetix.ComboSDK.Windows.Lenovo
                 case (int)LenovoLoginResultCode.RESULT_CODE30_ARGUMENTSERROR:
                     var argumentError = new _Combo.InvalidArgumentsError("login arguments");
                     var loginError = new _Combo.LoginError(
-                        type: "lenovo_pc",
-                        errorType: _Combo.LoginErrorType.BUILTIN,
-                        builtInCode: (int)LenovoLoginResultCode.RESULT_CODE30_ARGUMENTSERROR,
-                        reason: "",
-                        innerException: argumentError
+                        moduleName: "lenovo_pc",
+                        errorType: _Combo.LoginErrorType.UNKNOWN_ERROR,
+                        thirdPartyCode: (int)LenovoLoginResultCode.RESULT_CODE30_ARGUMENTSERROR,
+                        thirdPartyMessage: "",
+                        cause: argumentError
                     );
                     _Core.Event<_Combo.Events.LoginFailedEvent>.Invoke(new _Combo.Events.LoginFailedEvent
                     {
@@ -282,10 +282,10 @@ namespace Valtetix.ComboSDK.Windows.Lenovo
                     var argumentError = new _Combo.InvalidArgumentsError("login arguments");
                     var purchaseError = new _Combo.StoreError(
                         order: order,
-                        type: "lenovo_pc",
-                        builtInCode: (int)LenovoPurchaseResultCode.RESULT_CODE30_ARGUMENTSERROR,
-                        reason: "",
-                        innerException: argumentError
+                        moduleName: "lenovo_pc",
+                        thirdPartyCode: (int)LenovoPurchaseResultCode.RESULT_CODE30_ARGUMENTSERROR,
+                        thirdPartyMessage: "",
+                        cause: argumentError
                     );
                     _Core.Event<_Combo.Events.PurchaseFailedEvent>.Invoke(new _Combo.Events.PurchaseFailedEvent
                     {

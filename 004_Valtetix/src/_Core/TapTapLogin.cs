@@ -89,7 +89,7 @@ namespace _Core
                         }
                         else
                         {
-                            LoginError injectedError = new LoginError("taptap", LoginErrorType.Other, errorCode, errorMessage);
+                            LoginError injectedError = new LoginError("taptap", LoginErrorType.UNKNOWN_ERROR, errorCode, errorMessage);
                             onError(new InternalError(errorMessage, injectedError));
                         }
                         
@@ -99,7 +99,7 @@ namespace _Core
                         Log.E(e);
                         // Non-TapTap failures carry only the exception message; the code is left
                         // at its default and the error message is empty.
-                        onError(new InternalError(e.Message, new LoginError("taptap", LoginErrorType.Other, default, "")));
+                        onError(new InternalError(e.Message, new LoginError("taptap", LoginErrorType.UNKNOWN_ERROR, default, "")));
                     }
                     
                 }
@@ -108,7 +108,7 @@ namespace _Core
             else
             {
                 Log.W("Failed to get method Init");
-                onError(new InternalError("Failed to get method Init", new LoginError("taptap", LoginErrorType.Other, default, "")));
+                onError(new InternalError("Failed to get method Init", new LoginError("taptap", LoginErrorType.UNKNOWN_ERROR, default, "")));
             }
         }
 
@@ -157,12 +157,12 @@ namespace _Core
                 else
                 {
                     Log.E("GetAccessToken method not found.");
-                    onError(new InternalError("GetAccessToken method not found.", new LoginError("taptap", LoginErrorType.Other, default, "")));
+                    onError(new InternalError("GetAccessToken method not found.", new LoginError("taptap", LoginErrorType.UNKNOWN_ERROR, default, "")));
                 }
             }
             catch (Exception e)
             {
-                onError(new InternalError(e.Message, new LoginError("taptap", LoginErrorType.Other, default, "")));
+                onError(new InternalError(e.Message, new LoginError("taptap", LoginErrorType.UNKNOWN_ERROR, default, "")));
             }
         }
 

@@ -1,15 +1,5 @@
 using _Combo;
 
-namespace Valtetix.ComboSDK.Windows.Account.Model
-{
-    public class User
-    {
-        public string userId;
-        public string token;
-        public string mobile;
-    }
-}
-
 namespace Valtetix.ComboSDK.Windows.Account.Model.VO
 {
     /// <summary>

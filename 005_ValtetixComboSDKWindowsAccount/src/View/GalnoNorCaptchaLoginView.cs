@@ -5,15 +5,10 @@ using System.Linq;
 using System.Net;
 using Valtetix.ComboSDK.Windows.Account.Model.Net;
 using Valtetix.ComboSDK.Windows.Account.Model.VO;
-using Valtetix.ComboSDK.Windows.Account.Net.Request;
-using Valtetix.ComboSDK.Windows.Account.Net.Response;
 using Valtetix.ComboSDK.Windows.Account.Net.v1;
-using Valtetix.ComboSDK.Windows.Core;
-using Valtetix.ComboSDK.Windows.Net.v3.Events;
+using _Core;
 using UnityEngine;
 using UnityEngine.UI;
-using _Combo = Valtetix.ComboSDK.Windows;
-using _Core = Valtetix.ComboSDK.Windows.Core;
 
 namespace Valtetix.ComboSDK.Windows.Account.View
 {
@@ -184,7 +179,7 @@ namespace Valtetix.ComboSDK.Windows.Account.View
                         };
                         var queryV2 = string.Join("&", dictV2.Select(kv => $"{kv.Key}={WebUtility.UrlEncode(kv.Value)}"));
                         var Url = _Combo.GlobalParameters.Instance.GalnoNorCaptchaUrl + "?" + query + "&" + queryV2;
-                        _Combo.UIController.Instance.ShowWebViewV2(Url, _Combo.WebViewType.GalnoNorCaptcha, 100, 100, false, 0.6);
+                        _Combo.UIController.Instance.ShowWebViewV2(Url, _Combo.WebViewType.OtpCreateCaptcha, 100, 100, false, 0.6);
                     }
                     else
                     {
@@ -219,7 +214,7 @@ namespace Valtetix.ComboSDK.Windows.Account.View
         public void CaptchaResult(_Combo.ReceiveCaptchaResult result)
         {
             // Results from other web views share this event, so they are ignored.
-            if (result.webViewType != _Combo.WebViewType.GalnoNorCaptcha)
+            if (result.webViewType != _Combo.WebViewType.OtpCreateCaptcha)
             {
                 return;
             }

@@ -1,5 +1,5 @@
-using Valtetix.ComboSDK._Core;
-using Valtetix.ComboSDK._Combo;
+using _Core;
+using _Combo;
 using Valtetix.ComboSDK.Windows;
 using Valtetix.ComboSDK.Windows.Account.Model.VO;
 using UnityEngine;

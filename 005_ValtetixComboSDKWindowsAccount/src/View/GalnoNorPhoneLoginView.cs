@@ -1,5 +1,5 @@
-using Valtetix.ComboSDK._Core;
-using Valtetix.ComboSDK._Combo;
+using _Core;
+using _Combo;
 using Valtetix.ComboSDK.Windows.TapTap;
 using System.Collections.Generic;
 using System.Linq;
@@ -241,7 +241,7 @@ namespace Valtetix.ComboSDK.Windows.Account.View
                         // Example result:
                         // base?captcha_id=a&captcha_provider=b&captcha_config=c&lang=xx.
                         var url = GlobalParameters.Instance.GalnoNorCaptchaUrl + "?" + queryString + "&" + queryString2;
-                        UIController.Instance.ShowWebViewV2(url, WebViewType.LOGIN, 100, 100, false, 0.6, true);
+                        UIController.Instance.ShowWebViewV2(url, WebViewType.PasswordCreateCaptcha, 100, 100, false, 0.6, true);
                     }
                     else
                     {
@@ -267,7 +267,7 @@ namespace Valtetix.ComboSDK.Windows.Account.View
         public void CaptchaResult(ReceiveCaptchaResult result)
         {
             // Results from other web views share this event and are ignored.
-            if (result.webViewType != WebViewType.LOGIN) return;
+            if (result.webViewType != WebViewType.PasswordCreateCaptcha) return;
             // Uses whatever is in the fields now, so changing the number or password while the
             // challenge is open changes what gets sent.
             this.enterGameBtn.interactable = false;

@@ -1,6 +1,6 @@
 using Valtetix.ComboSDK.Windows.Account.Model.VO;
-using Valtetix.ComboSDK._Core;
-using Valtetix.ComboSDK._Combo;
+using _Core;
+using _Combo;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;

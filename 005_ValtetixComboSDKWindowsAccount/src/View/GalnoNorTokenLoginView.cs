@@ -1,4 +1,5 @@
-using Combo;
+using _Combo;
+using _Core;
 using Valtetix.ComboSDK.Windows.Account.Model.VO;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,12 +1,14 @@
 using System.Collections;
 using System.Collections.Generic;
-using Combo.Events;
+using _Combo.Events;
+using _Core;
 using Valtetix.ComboSDK.Windows.Account.Model.Net;
 using Valtetix.ComboSDK.Windows.Account.Model.VO;
 using Valtetix.ComboSDK.Windows.Account.Net.v1;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Object = UnityEngine.Object;
+using EventSystem = _Core.EventSystem;
 
 namespace Valtetix.ComboSDK.Windows.Account.View
 {

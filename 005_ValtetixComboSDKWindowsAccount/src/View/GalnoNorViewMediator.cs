@@ -1,8 +1,9 @@
-using Combo;
+using _Combo;
+using _Core;
 using Valtetix.ComboSDK.Windows.Account.Model.Net;
 using Valtetix.ComboSDK.Windows.Account.Model.VO;
 using Valtetix.ComboSDK.Windows.Account.Net.v1;
-using Combo.Events;
+using _Combo.Events;
 using Valtetix.ComboSDK.Windows.TapTap;
 using UnityEngine;
 
@@ -428,12 +429,13 @@ namespace Valtetix.ComboSDK.Windows.Account.View
                 message: I18n.T("login_account_deleting_dialog_text"), 
                 cancelText: I18n.T("switch_account_button"), 
                 confirmText: I18n.T("open_galnonor_website_button"),
-                cancelAction:() =>
+                style: AlertViewStyle.OK_CANCEL,
+                onCancel:() =>
                 {
                     Singleton<GalnoNor>.Instance.Logout();
                     Singleton<GalnoNor>.Instance.Login();
                 },
-                confirmAction:() =>
+                onConfirm:() =>
                 {
                     Singleton<UIController>.Instance.ShowWebView(
                         Singleton<GlobalParameters>.Instance.GalnoNorWebsiteUrl,

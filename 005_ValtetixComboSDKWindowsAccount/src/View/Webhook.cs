@@ -1,4 +1,5 @@
 using Valtetix.ComboSDK.Windows.Account.Model.VO;
+using _Core;
 
 namespace Valtetix.ComboSDK.Windows.Account.View
 {

@@ -5,6 +5,7 @@ using Sentry.Unity;
 using UnityEngine;
 using Combo.Platform;
 using Newtonsoft.Json;
+using _Core;
 
 namespace Combo.Core
 {
@@ -201,6 +202,113 @@ namespace Combo.Core
                 // changes.
                 scope.SetTag("combo.sdk.unity_version", "1.20.2");
             });
+        }
+    }
+
+    /// <summary>
+    /// The "sentry" error-tracking module, created by name by the desktop library's Reflector; it
+    /// hands every call on to SentrySdk, which Sentry.Unity starts with SentryManager's options.
+    /// </summary>
+    public class SentryTracking : IErrorTracking
+    {
+        public void Setup()
+        {
+            SentryManager.Setup();
+        }
+
+        public void SetTags(Dictionary<string, string> tagMap)
+        {
+            SentrySdk.ConfigureScope(scope => scope.SetTags(tagMap));
+        }
+
+        public void SetUser(string id, Dictionary<string, string> extra = null)
+        {
+            SentrySdk.ConfigureScope(scope =>
+            {
+                scope.User.Id = id;
+                foreach (var pair in extra ?? new Dictionary<string, string>())
+                {
+                    scope.User.Other[pair.Key] = pair.Value;
+                }
+            });
+        }
+
+        public void SetBreadcrumbs(List<_Combo.EventBreadcrumb> breadcrumbs)
+        {
+            foreach (var breadcrumb in breadcrumbs)
+            {
+                SentrySdk.AddBreadcrumb(breadcrumb.Message, breadcrumb.Category, null, breadcrumb.Extra, breadcrumb.Level);
+            }
+        }
+
+        public void SetContexts(Dictionary<string, object> contextMap)
+        {
+            SentrySdk.ConfigureScope(scope =>
+            {
+                foreach (var pair in contextMap)
+                {
+                    scope.Contexts[pair.Key] = pair.Value;
+                }
+            });
+        }
+
+        public void SetExtra(Dictionary<string, string> extra)
+        {
+            SentrySdk.ConfigureScope(scope =>
+            {
+                foreach (var pair in extra)
+                {
+                    scope.SetExtra(pair.Key, pair.Value);
+                }
+            });
+        }
+
+        public void SetFingerprint(List<string> fingerprint)
+        {
+            SentrySdk.ConfigureScope(scope => scope.SetFingerprint(fingerprint));
+        }
+
+        public void CaptureMessage(string message, SentryLevel eventLevel, _Combo.EventScope eventScope = null)
+        {
+            SentrySdk.CaptureMessage(message, scope => Apply(scope, eventScope), eventLevel);
+        }
+
+        public void CaptureException(Exception exception, _Combo.EventScope eventScope = null)
+        {
+            SentrySdk.CaptureException(exception, scope => Apply(scope, eventScope));
+        }
+
+        private static void Apply(Scope scope, _Combo.EventScope eventScope)
+        {
+            if (eventScope == null)
+            {
+                return;
+            }
+
+            foreach (var pair in eventScope.ContextMap)
+            {
+                scope.Contexts[pair.Key] = pair.Value;
+            }
+            foreach (var pair in eventScope.TagMap)
+            {
+                scope.SetTag(pair.Key, pair.Value?.ToString());
+            }
+            foreach (var breadcrumb in eventScope.Breadcrumbs)
+            {
+                scope.AddBreadcrumb(new Breadcrumb(breadcrumb.Message, null, breadcrumb.Extra, breadcrumb.Category, breadcrumb.Level));
+            }
+            foreach (var pair in eventScope.Extra)
+            {
+                scope.SetExtra(pair.Key, pair.Value);
+            }
+            foreach (var path in eventScope.Attachments)
+            {
+                scope.AddAttachment(path);
+            }
+            if (eventScope.Fingerprint.Count > 0)
+            {
+                scope.SetFingerprint(eventScope.Fingerprint);
+            }
         }
     }
 }

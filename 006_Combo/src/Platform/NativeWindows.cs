@@ -210,7 +210,7 @@ namespace Combo.Platform
 
         public static bool IsFeatureAvailable(Feature feature)
         {
-            return ComboSDKWindows.Instance.IsFeatureAvailable(feature);
+            return ComboSDKWindows.Instance.IsFeatureAvailable((_Combo.Feature)feature);
         }
 
         public static void GetDownloadUrl(Action<Result<DownloadUrlResult>> callback)
@@ -237,12 +237,12 @@ namespace Combo.Platform
 
         public static LanguagePreference GetLanguagePreference()
         {
-            return ComboSDKWindows.Instance.GetLanguagePreference();
+            return (LanguagePreference)ComboSDKWindows.Instance.GetLanguagePreference();
         }
 
         public static void SetLanguagePreference(LanguagePreference languagePreference)
         {
-            ComboSDKWindows.Instance.SetLanguagePreference(languagePreference);
+            ComboSDKWindows.Instance.SetLanguagePreference((_Combo.LanguagePreference)languagePreference);
         }
 
         public static string GetLanguageCode()
@@ -262,23 +262,23 @@ namespace Combo.Platform
         /// </summary>
         public static void ManageAccount()
         {
-            GalnoNorManager.GetInstance().LoginWithToken(WebViewLandingPage.AccountSecurity);
+            GalnoNorManager.GetInstance().LoginWithToken(WebViewLandingPage.ManageAccount);
         }
 
         public static void ChangePassword()
         {
-            GalnoNorManager.GetInstance().LoginWithToken(WebViewLandingPage.AccountPasswordChange);
+            GalnoNorManager.GetInstance().LoginWithToken(WebViewLandingPage.ChangePassword);
         }
 
         public static void DeleteAccount()
         {
-            GalnoNorManager.GetInstance().LoginWithToken(WebViewLandingPage.AccountDeletion);
+            GalnoNorManager.GetInstance().LoginWithToken(WebViewLandingPage.DeleteAccount);
         }
 
 
         public static void OpenGameUrl(GameUrl gameUrl)
         {
-            ComboSDKWindows.Instance.OpenGameUrl(gameUrl);
+            ComboSDKWindows.Instance.OpenGameUrl((_Combo.GameUrl)gameUrl);
         }
 
         public static void OpenShortLink(string shortLink, Dictionary<string, string> gameData, Action<Result<OpenShortLinkResult>> callback)

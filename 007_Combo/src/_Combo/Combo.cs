@@ -44,6 +44,8 @@ namespace _Combo
         /// </summary>
         public void Setup(SetupOptions options, Action<ComboResult> action)
         {
+            // Replies from background threads are handed back to this (the main) thread.
+            TempDispatcher.Initialize();
             LanguageManager.Instance.Setup();
 
             setupFinishedAction = action;
@@ -156,7 +158,7 @@ namespace _Combo
                     StoreManager.Instance.Setup(
                         configuration.Modules,
                         new StoreParameters(
-                            endpoint: setupOptions.endpoint,
+                            endpoint: string.IsNullOrEmpty(setupOptions.endpoint) ? defaultEndpoint : setupOptions.endpoint,
                             gameId: setupOptions.gameId,
                             publishableKey: setupOptions.publishableKey,
                             distro: configuration.Distro,

@@ -726,7 +726,7 @@ namespace _Combo
     /// Wraps the result of one call. StatusCode and TraceId are left at their defaults (0 and null)
     /// when the outcome is unknown.
     /// </summary>
-    class ComboResponse<T>
+    public class ComboResponse<T>
     {
         public int StatusCode { get; private set; }
         public string TraceId { get; private set; }

@@ -10,5 +10,7 @@ namespace _Combo
         PRODUCT_QUANTITY = 2,
         GALNONOR = 3,
         CONTACT_SUPPORT = 4,
+        LINK_IDENTITY = 5,
+        PURCHASE = 6,
     }
 }

@@ -121,8 +121,7 @@ namespace _Combo
                 url,
                 (ComboResponse<GoToLink.Response> resp) =>
                 {
-                    // This compares against "winxin", while the earlier check uses "weixin".
-                    if (response.linkType == "winxin")
+                    if (response.linkType == "weixin")
                     {
                         // 微信跳转必须通过浏览器打开
                         UnityEngine.Application.OpenURL(resp.Data.webUrl);

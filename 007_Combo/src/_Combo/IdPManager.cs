@@ -172,7 +172,7 @@ namespace _Combo
             ComboClient.IdentityExists(
                 idp: idp,
                 externalId: externalId,
-                onSuccess: result =>
+                onResp: result =>
                 {
                     if (result.IsSuccess)
                     {
@@ -195,7 +195,7 @@ namespace _Combo
                         }
                     }
                 },
-                onFail: () =>
+                onError: () =>
                 {
                     Event<CloseLoginViewEvent>.Invoke();
                     Logout();
@@ -211,7 +211,7 @@ namespace _Combo
                 identityToken: identityToken,
                 idp: idp,
                 credential: linkCredential,
-                onSuccess: result =>
+                onResp: result =>
                 {
                     if (result.IsSuccess)
                     {
@@ -234,7 +234,7 @@ namespace _Combo
                         }
                     }
                 },
-                onFail: err =>
+                onError: err =>
                 {
                     Singleton<ErrorTrackingManager>.Instance.CaptureException(err);
                     // Read before user.Clear below so the confirm handler can still delete this
@@ -271,7 +271,7 @@ namespace _Combo
         {
             credential = e.credential;
             ComboClient.SignIn(e.credential,
-                onSuccess: resp =>
+                onResp: resp =>
                 {
                     user = resp.Data;
                     // Linking happens only for a non-Valtetix second credential that the identity
@@ -303,7 +303,7 @@ namespace _Combo
                         }
                     }
                 },
-                onFail: err =>
+                onError: err =>
                 {
                     Singleton<ErrorTrackingManager>.Instance.CaptureException(err);
                     var serverErr = err.Convert<ServerError>();
@@ -521,7 +521,7 @@ namespace _Combo
             var symbol = "fangchenmiTtl";
             // The fixed key makes start and cancel share one timer instance; the TTL is used in
             // seconds as the timer's duration.
-            var countdownTimer = CountdownTimer.GetInstance(key: symbol, duration: (float)time);
+            var countdownTimer = CountdownTimer.GetInstance(key: symbol, timeInSeconds: (float)time);
             countdownTimer.SubscribeOnCountdownFinished(symbol, OnCountdownFinished);
             countdownTimer.Start();
         }

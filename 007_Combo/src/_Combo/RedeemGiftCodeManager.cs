@@ -3,7 +3,6 @@ using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
 using _Core;
-using _Core.Backend;
 using _Combo.Events;
 
 namespace _Combo
@@ -45,7 +44,7 @@ namespace _Combo
                     serverId: opts.ServerId,
                     roleId: opts.RoleId,
                     roleName: opts.RoleName,
-                    onSuccess: result =>
+                    onResp: result =>
                     {
                         if (result.IsSuccess)
                         {
@@ -53,7 +52,7 @@ namespace _Combo
                             Log.I("RedeemGiftCode success");
                         }
                     },
-                    onFail: err =>
+                    onError: err =>
                     {
                         redeemGiftCodeResult?.Invoke(ComboResult<Valtetix.ComboSDK.Windows.RedeemGiftCodeResult>.CreateFail(err));
                     }
@@ -94,7 +93,7 @@ namespace _Combo
                 serverId: opts.ServerId,
                 roleId: opts.RoleId,
                 roleName: opts.RoleName,
-                onSuccess: result =>
+                onResp: result =>
                 {
                     if (result.IsSuccess)
                     {
@@ -103,7 +102,7 @@ namespace _Combo
                         callback.Invoke(ticket);
                     }
                 },
-                onFail: err =>
+                onError: err =>
                 {
                     redeemGiftCodeResult?.Invoke(ComboResult<Valtetix.ComboSDK.Windows.RedeemGiftCodeResult>.CreateFail(err));
                 }

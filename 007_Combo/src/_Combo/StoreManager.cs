@@ -65,8 +65,8 @@ namespace _Combo
             ComboClient.ConfirmOrder(
                 orderToken: orderToken,
                 store: store.GetStore(),
-                redeemPoints: null,
-                onSuccess: result =>
+                context: null,
+                onResp: result =>
                 {
                     action.Invoke(new Response()
                     {
@@ -79,7 +79,7 @@ namespace _Combo
                     order = result.Data.order;
                     store.Purchase(orderToken, result.Data.order, result.Data.purchaseOptions);
                 },
-                onFail: err =>
+                onError: err =>
                 {
                     Event<PurchaseFailedEvent>.Invoke(new PurchaseFailedEvent()
                     {

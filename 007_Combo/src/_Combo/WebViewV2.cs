@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Net.Security;
 using System.Runtime.CompilerServices;
 using _Core;
-using _Core.Sentry;
 using Newtonsoft.Json;
 using Valtetix.ComboSDK.Windows;
 using UnityEngine;

@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using Debug = UnityEngine.Debug;
 
-namespace Combo.Core
+namespace _Core
 {
     /// <summary>
     /// Console logger that prefixes every line with "[ComboSDK]" and the name of the calling class.

@@ -1,5 +1,6 @@
 using AOT;
 using Valtetix.ComboSDK.Windows;
+using _Combo;
 using UnityEngine;
 using UnityEngine.Scripting;
 
@@ -87,7 +88,7 @@ namespace Valtetix.ComboSDK.Windows.Lenovo
         public bool IsFeatureAvailable(_Combo.Feature feature)
         {
             // Only LinkIdentity is reported as available, and LinkIdentity itself has no body.
-            return feature == _Combo.Feature.LinkIdentity;
+            return feature == _Combo.Feature.LINK_IDENTITY;
         }
 
         public void LinkIdentity(_Combo.Credential credential)

@@ -19,7 +19,7 @@ namespace Valtetix.ComboSDK.Windows.TapTap
     }
 
     [Preserve]
-    public class TapTap : Singleton<TapTap>, IdP, _Core.IFeature
+    public class TapTap : Singleton<TapTap>, IdP, IFeature
     {
         public void Setup(SetupOptions opts)
         {
@@ -60,9 +60,9 @@ namespace Valtetix.ComboSDK.Windows.TapTap
         }
         public bool IsFeatureAvailable(Feature feature)
         {
-            // Linking is offered only when an account support URL is set; an empty string turns
-            // the feature off.
-            return feature == Feature.LinkIdP
+            // Contact support is offered only when an account support URL is set; an empty string
+            // turns the feature off.
+            return feature == Feature.CONTACT_SUPPORT
                 && Singleton<GlobalParameters>.Instance.GalnoNorSupportUrl != "";
         }
     }

@@ -46,7 +46,7 @@ namespace Valtetix.ComboSDK.Windows.TapTap
 						// tapTapProfile is null when the profile lookup returned null, and then
 						// this line throws inside the callback.
 						if(string.IsNullOrEmpty(tapTapProfile.openid)){
-							LoginError injectedError = new LoginError("taptap", LoginErrorType.Consistency, null, "profile.openid is not available");
+							LoginError injectedError = new LoginError("taptap", LoginErrorType.ACCOUNT_INVALID, null, "profile.openid is not available");
 							Event<LoginFailedEvent>.Invoke(new LoginFailedEvent { error = new InternalError(I18n.T("credential_expired_error"),injectedError) });
 							Event<CloseLoginViewEvent>.Invoke();
 						}else{
@@ -89,7 +89,7 @@ namespace Valtetix.ComboSDK.Windows.TapTap
 					break;
 					case 9002:// 取消认证游客
 					{
-						LoginError injectedError = new LoginError("taptap", LoginErrorType.UserCancelled, 9002, I18n.T("real_name_cancelled_error"));
+						LoginError injectedError = new LoginError("taptap", LoginErrorType.REAL_NAME_NOT_SUPPORT, 9002, I18n.T("real_name_cancelled_error"));
 						Event<LoginFailedEvent>.Invoke(new LoginFailedEvent { error = new InternalError(I18n.T("real_name_required_error"),injectedError) });
 						Event<CloseLoginViewEvent>.Invoke();
 					}
@@ -103,7 +103,7 @@ namespace Valtetix.ComboSDK.Windows.TapTap
 					break;
 					case 1200:// 网络拉取失败
 					{
-						LoginError injectedError = new LoginError("taptap", LoginErrorType.Other, 1200, "", new NetworkError());
+						LoginError injectedError = new LoginError("taptap", LoginErrorType.UNKNOWN_ERROR, 1200, "", new NetworkError());
 						Event<LoginFailedEvent>.Invoke(new LoginFailedEvent { error = new InternalError(I18n.T("network_error"),injectedError) });
 						Event<CloseLoginViewEvent>.Invoke();
 					}

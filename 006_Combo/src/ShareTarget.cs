@@ -1,0 +1,9 @@
+namespace Combo
+{
+    /// <summary>
+    /// Share targets; Windows offers none.
+    /// </summary>
+    public enum ShareTarget
+    {
+    }
+}
