@@ -1,4 +1,5 @@
 using System;
+using _Core;
 using UnityEngine;
 
 namespace Combo
