@@ -156,7 +156,7 @@ public sealed class DownloadTests : IDisposable
     [InlineData("HttpWebRequest")]
     public void Download_can_be_queried_and_cancelled(string kind)
     {
-        chunkDelayMs = 50;
+        chunkDelayMs = 200;
         var downloader = Create(kind);
         Assert.True(downloader.StartTask(path, url, md5, content.Length));
         Assert.True(Player.RunUntil(() => downloader.GetTaskDownloadedBytes(path) > 0));

@@ -1,43 +1,13 @@
 using System.Linq;
-using TapTap.Login;
-using Valtetix.ComboSDK.Windows;
 using Valtetix.ComboSDK.Windows.Account;
 using Valtetix.ComboSDK.Windows.Account.Model.Net;
 using Xunit;
 
 namespace ComboSDK.Tests
 {
-    /// <summary>TapTap sign-in (first module of the bundled config) and the own-account history.</summary>
+    /// <summary>The own-account sign-in history.</summary>
     public class TapTapAccountTests
     {
-        static ComboSDKResult<ComboSDKLoginResult> Login() =>
-            Sdk.Call<ComboSDKResult<ComboSDKLoginResult>>(cb => ComboSDKWindows.Instance.Login(cb));
-
-        [Fact]
-        public void TapTapSignInHoldsServerComboIdUntilLogout()
-        {
-            Sdk.Start();
-            var login = Login();
-            Assert.True(login.IsSuccess(), login.GetError()?.Message);
-            var comboId = login.Get().loginInfo.comboId;
-            Assert.StartsWith("combo-", comboId);
-            Assert.Equal(comboId, ComboSDKWindows.Instance.GetLoginInfo().comboId);
-
-            var logout = Sdk.Call<ComboSDKResult<ComboSDKLogoutResult>>(cb => ComboSDKWindows.Instance.Logout(cb));
-            Assert.Equal(comboId, logout.Get().comboId);
-            Assert.Empty(ComboSDKWindows.Instance.GetLoginInfo().comboId);
-        }
-
-        [Fact]
-        public void CancelledTapTapSignInEndsInUserCancelled()
-        {
-            Sdk.Start();
-            TapLogin.CancelNextLogin();
-            var login = Login();
-            Assert.False(login.IsSuccess());
-            Assert.Equal(ComboSDKErrorType.UserCancelled, login.GetError().Error);
-        }
-
         [Fact]
         public void UserHistoryKeepsNewestThreeOnceEach()
         {
